@@ -3,6 +3,31 @@ using System.Runtime.InteropServices;
 
 namespace MDPFieldTester
 {
+    public enum DakMdpBoundary
+    {
+        Free = 0, // a string runs on into the next driver
+        Fixed = 1 // a string stays inside its driver
+    }
+
+    public enum DakMdpTestPattern
+    {
+        AllSegments = 0,
+        Count = 1
+    }
+
+    public enum DakMdpMatrixFont
+    {
+        Small = 0,
+        Large = 1
+    }
+
+    public enum DakMdpMatrixJustify
+    {
+        Left = 0,
+        Center = 1,
+        Right = 2
+    }
+
     public static class DakMdp
     {
         [DllImport("DakMDP.dll", EntryPoint = "dakmdpAddDrivers")]
@@ -96,7 +121,7 @@ namespace MDPFieldTester
         private static extern int dakmdpV15SendRTD(int nPort, int nDriver, string szData);
 
         [DllImport("DakMDP.dll", EntryPoint = "dakmdpConvertMdpToRtdTennis")]
-        private static extern int dakmdpConvertMdpToRtdTennis(byte[] szMdpBuffer, out byte[] szRtdBuffer, int nRtdBuffSize);
+        private static extern int dakmdpConvertMdpToRtdTennis(byte[] szMdpBuffer, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] out byte[] szRtdBuffer, int nRtdBuffSize);
 
         [DllImport("DakMDP.dll", EntryPoint = "dakmdpCreateLog")]
         private static extern int dakmdpCreateLog(int nDoLogging);

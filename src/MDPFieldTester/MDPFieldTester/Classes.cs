@@ -1,5 +1,11 @@
 namespace MDPFieldTester
 {
+    enum DriverType
+    {
+        Digit,
+        TNMC
+    }
+
     class Driver
     {
         public int driver;
