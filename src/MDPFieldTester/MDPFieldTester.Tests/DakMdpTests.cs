@@ -40,6 +40,7 @@ namespace MDPFieldTester.Tests
             DakMdp.OpenComm(101);
             AssertFails(21, () => DakMdp.OpenComm(101));
             DakMdp.CloseComm(101);
+            DakMdp.OpenComm(101);
             DakMdp.CloseAllComm();
             AssertFails(20, () => DakMdp.CloseComm(101));
         }
