@@ -399,16 +399,14 @@ int dakmdpV15SendRTD(int nPort, int nDriver, const char *szData)
     return OK("%d %d %s", nPort, nDriver, szData);
 }
 
-/* The tennis RTD layout is the vendor's: this only pads the MDP text with spaces. .NET frees the buffer. */
-int dakmdpConvertMdpToRtdTennis(const unsigned char *szMdpBuffer, unsigned char **szRtdBuffer, int nRtdBuffSize)
+/* The tennis RTD layout is the vendor's: this only pads the MDP text with spaces into the caller's buffer. */
+int dakmdpConvertMdpToRtdTennis(const unsigned char *szMdpBuffer, unsigned char *szRtdBuffer, int nRtdBuffSize)
 {
     int length = strlen((const char *)szMdpBuffer);
-    *szRtdBuffer = NULL;
     if (nRtdBuffSize < 1 || length > nRtdBuffSize)
         return 10;
-    *szRtdBuffer = malloc(nRtdBuffSize);
-    memset(*szRtdBuffer, ' ', nRtdBuffSize);
-    memcpy(*szRtdBuffer, szMdpBuffer, length);
+    memset(szRtdBuffer, ' ', nRtdBuffSize);
+    memcpy(szRtdBuffer, szMdpBuffer, length);
     return OK("%s %d", szMdpBuffer, nRtdBuffSize);
 }
 

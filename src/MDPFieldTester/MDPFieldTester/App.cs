@@ -121,7 +121,7 @@ namespace MDPFieldTester
         private static extern int dakmdpV15SendRTD(int nPort, int nDriver, string szData);
 
         [DllImport("DakMDP.dll", EntryPoint = "dakmdpConvertMdpToRtdTennis")]
-        private static extern int dakmdpConvertMdpToRtdTennis(byte[] szMdpBuffer, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] out byte[] szRtdBuffer, int nRtdBuffSize);
+        private static extern int dakmdpConvertMdpToRtdTennis(byte[] szMdpBuffer, [Out] byte[] szRtdBuffer, int nRtdBuffSize);
 
         [DllImport("DakMDP.dll", EntryPoint = "dakmdpCreateLog")]
         private static extern int dakmdpCreateLog(int nDoLogging);
@@ -355,7 +355,8 @@ namespace MDPFieldTester
 
         public static void ConvertMdpToRtdTennis(byte[] mdpBuffer, out byte[] rtdBuffer, int rtdBufferSize)
         {
-            int ret = dakmdpConvertMdpToRtdTennis(mdpBuffer, out rtdBuffer, rtdBufferSize);
+            rtdBuffer = new byte[Math.Max(rtdBufferSize, 0)];
+            int ret = dakmdpConvertMdpToRtdTennis(mdpBuffer, rtdBuffer, rtdBufferSize);
             ErrorCodeToException(ret);
         }
 
