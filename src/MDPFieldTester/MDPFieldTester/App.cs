@@ -341,9 +341,7 @@ namespace MDPFieldTester
 
         public static void SetMatrixString(int port, int driver, int column, DakMdpMatrixFont font, string text, DakMdpMatrixJustify justify)
         {
-            char j = justifyChars[(int)justify];
-
-            int ret = dakmdpSetMatrixString(port, driver, column, (int)font, text, j);
+            int ret = dakmdpSetMatrixString(port, driver, column, (int)font, text, justifyChars[(int)justify]);
             ErrorCodeToException(ret);
         }
 
